@@ -157,7 +157,7 @@ namespace UOFF
                     writer.WriteEndElement();
 
                     writer.WriteStartElement("uOFFSourceSettings");
-                    writer.WriteElementString("uOFFProfileSourceServerName", UOFFProfileSourceServerName.ToString());
+                    writer.WriteElementString("uOFFServerName", UOFFProfileSourceServerName.ToString());
                     // bool.ToString writes "True" or "False". Both reading paths ignore case, so
                     // the written values can be read back.
                     writer.WriteElementString("uOFFUseLocalProfile", UOFFUseDefaultProfile.ToString());

@@ -11,7 +11,8 @@ namespace UOFF.Tests
         public void XmlRewritesSettingsFromTheValuesInForce()
         {
             Client client = new Client();
-            client.LaySettings("<uOFFToDo>xml</uOFFToDo><uOFFUserName>Gast</uOFFUserName><uOFFUserIsLocalAdmin>true</uOFFUserIsLocalAdmin>");
+            client.LaySettings("<uOFFToDo>xml</uOFFToDo><uOFFServerName>PS07</uOFFServerName>"
+                               + "<uOFFUserName>Gast</uOFFUserName><uOFFUserIsLocalAdmin>true</uOFFUserIsLocalAdmin>");
             client.Run();
 
             XElement userSettings = XDocument.Parse(File.ReadAllText(client[@"\ProgramFiles\Settings.xml"])).Root.Element("uOFFUserSettings");
@@ -21,6 +22,10 @@ namespace UOFF.Tests
             {
                 Assert.True(Directory.Exists(client[folder]), folder);
             }
+
+            client.Enter();
+            Settings.SetSettings();
+            Assert.Equal("PS07", Settings.UOFFProfileSourceServerName);
         }
 
         [Fact]
