@@ -21,6 +21,8 @@ namespace UOFF
         public static void WriteLogFile()
         {
             bool success = false;
+            // Creating the folder logs too and overwrites listItem, so the line to write is kept here.
+            string currentListItem = listItem;
             string FullLogFileName = loggingPath + "\\" + "Logfile" + ".txt";
             if (!Directory.Exists(loggingPath))
             {
@@ -36,7 +38,7 @@ namespace UOFF
                 string[] createText = { listHeader };
                 File.WriteAllLines(FullLogFileName, createText, Encoding.UTF8);
             }
-            File.AppendAllText(FullLogFileName, listItem + Environment.NewLine, Encoding.UTF8);
+            File.AppendAllText(FullLogFileName, currentListItem + Environment.NewLine, Encoding.UTF8);
         }
 
         public static string minorError = string.Empty;

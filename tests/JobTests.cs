@@ -69,5 +69,16 @@ namespace UOFF.Tests
             Assert.Contains(@"Profile=" + Client.Root + @"\UserProfile\UOFF", account);
             Assert.Contains(File.ReadAllLines(Path.Combine(client.Accounts, group + ".group")), member => member.EndsWith("/Gast"));
         }
+
+        [Fact]
+        public void ListedMachinesAreRefused()
+        {
+            Client client = new Client();
+            client.Run(machineName: "SP01");
+
+            Assert.False(Directory.Exists(client[string.Empty]));
+            Assert.False(Directory.Exists(client.Accounts));
+            Assert.Contains("Sie fuehren das Programm auf einem nicht geeigneten Rechner aus!", client.Log(@"\LogFiles"));
+        }
     }
 }
