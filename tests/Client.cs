@@ -67,8 +67,8 @@ namespace UOFF.Tests
             start.EnvironmentVariables["UOFF_WINDOWS_VERSION"] = windowsVersion;
             using (Process run = Process.Start(start))
             {
-                Assert.True(run.WaitForExit(60000));
                 Assert.Equal("", run.StandardError.ReadToEnd());
+                Assert.True(run.WaitForExit(60000));
                 Assert.Equal(0, run.ExitCode);
             }
         }

@@ -1,4 +1,3 @@
-using System.IO;
 using Xunit;
 
 namespace UOFF.Tests
@@ -33,9 +32,9 @@ namespace UOFF.Tests
         [Fact]
         public void DaysThatAreNoWholeNumberKeep3650AndLogAnError()
         {
-            Read("<uOFFUserFilesRemainingInDays>30.5</uOFFUserFilesRemainingInDays>");
+            Client client = Read("<uOFFUserFilesRemainingInDays>30.5</uOFFUserFilesRemainingInDays>");
             Assert.Equal(3650, Settings.UOFFUserFilesRemainingInDays);
-            Assert.Contains("[FEHLER]\t\tUOFFUserFilesRemainingInDays", File.ReadAllText(Logging.loggingPath + @"\Logfile.txt"));
+            Assert.Contains("[FEHLER]\t\tUOFFUserFilesRemainingInDays", client.Log(Logging.loggingPath));
         }
 
         [Fact]

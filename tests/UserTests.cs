@@ -24,11 +24,12 @@ namespace UOFF.Tests
         [Fact]
         public void DeletingAMissingAccountSucceedsWithAWarning()
         {
-            new Client().Enter();
+            Client client = new Client();
+            client.Enter();
             Settings.SetSettings();
 
             Assert.True(new User("Niemand", "Niemand").DeleteUserAccount());
-            Assert.Contains("[WARNUNG]\t\tDer Benutzer Niemand existiert nicht!", File.ReadAllText(Logging.loggingPath + @"\Logfile.txt"));
+            Assert.Contains("[WARNUNG]\t\tDer Benutzer Niemand existiert nicht!", client.Log(Logging.loggingPath));
         }
     }
 }
