@@ -185,10 +185,10 @@ namespace UOFF
 
                 if (Directory.Exists(_directoryToDeleteFullPath))
                 {
-                    string exeFileName = "rd.exe";
-                    string exeArguments = "\"" + _directoryToDeleteFullPath + "\" /S /Q";
+                    string exeFileName = "cmd.exe";
+                    string exeArguments = "/C rd \"" + _directoryToDeleteFullPath + "\" /S /Q";
                     string logInfo = "UseRDToDeleteFolder";
-                    string logMessage = "rd.exe hat fuer DeleteDirectory folgenden Befehl ausgefuehrt: ";
+                    string logMessage = "rd hat fuer DeleteDirectory folgenden Befehl ausgefuehrt: ";
 
                     retCode = UseAnyExe(exeFileName, exeArguments, logInfo, logMessage);
                 }
@@ -247,22 +247,29 @@ namespace UOFF
             {
                 if (Helper.DoesUserAccountExists(_userName))
                 {
+                    DirectoryEntry x = null;
                     try
                     {
-                        DirectoryEntry x = localMachine.Children.Find(_userName, "user");
+                        x = localMachine.Children.Find(_userName, "user");
                         x.Invoke("SetPassword", new object[] { _password });
                         x.Invoke("SetPassword", new object[] { _password });
                         x.Invoke("Put", new object[] { "Description", "Lokaler Benutzer fuer paedML_UOFF" });
                         x.Invoke("Put", new object[] { "Profile", _path });
                         x.Invoke("Put", new object[] { "userFlags", Helper.SetUserAccountFlags() });
                         x.CommitChanges();
-                        x.Close();
-                        x.Dispose();
                         Logging.AddListItemToLoggingList("INFORMATION", "ResetUserPasswordAndFlags", "ResetUserPasswordAndFlags wurde erfolgreich durchgeführt.");
                     }
                     catch (Exception ex)
                     {
                         Logging.AddListItemToLoggingList("FEHLER", "ResetUserPasswordAndFlags", "ResetUserPasswordAndFlags: " + ex.Message);
+                    }
+                    finally
+                    {
+                        if (x != null)
+                        {
+                            x.Close();
+                            x.Dispose();
+                        }
                     }
                 }
                 else
@@ -424,7 +431,7 @@ namespace UOFF
 
                 foreach (FileInfo file in dir.GetFiles())
                 {
-                    retCode = UseAnyExe(exeFileName, exeArguments + file.FullName, logInfo, logMessage);
+                    retCode = UseAnyExe(exeFileName, exeArguments + "\"" + file.FullName + "\"", logInfo, logMessage);
                     i++;
                 }
 
@@ -505,7 +512,7 @@ namespace UOFF
             bool retCode = false;
 
             string exeFileName = Settings.SettingsDirectoryFullPath + "\\SetACL.exe";
-            string exeArguments = "\"Users\\locuser\"/ registry / set S - 1 - 1 - 0 / full / r:cont_obj / sid";
+            string exeArguments = "\"Users\\locuser\" /registry /set S-1-1-0 /full /r:cont_obj /sid";
             string logInfo = "SetRightsWithSetACLinRegistry";
             string logMessage = "Es wird mit SetACL.exe versucht, eine Berechtigung in der Registry zu setzen: ";
             
@@ -556,8 +563,8 @@ namespace UOFF
 
             anyExe.StartInfo.UseShellExecute = false;
             anyExe.StartInfo.CreateNoWindow = true;
-            anyExe.StartInfo.RedirectStandardOutput = true;
-            anyExe.StartInfo.RedirectStandardError = true;
+            anyExe.StartInfo.RedirectStandardOutput = false;
+            anyExe.StartInfo.RedirectStandardError = false;
             anyExe.StartInfo.Arguments = _exeArguments;
             try
             {
@@ -565,7 +572,13 @@ namespace UOFF
                     throw new Exception();
                 anyExe.WaitForExit(30000);
                 if (!anyExe.HasExited)
+                {
                     anyExe.Kill();
+                    throw new TimeoutException();
+                }
+                // RoboCopy.exe reports success with exit codes below 8, the other tools with 0.
+                if (anyExe.ExitCode >= (_exeFileName == "RoboCopy.exe" ? 8 : 1))
+                    throw new Exception("ExitCode: " + anyExe.ExitCode);
                 Logging.AddListItemToLoggingList("INFORMATION", _logInfo, _logMessage + anyExe.StartInfo.FileName
                                                  + " " + anyExe.StartInfo.Arguments);
                 retCode = true;
@@ -575,6 +588,10 @@ namespace UOFF
                 Logging.AddListItemToLoggingList("FEHLER", _logInfo, _logMessage + anyExe.StartInfo.FileName +
                                                 " " + anyExe.StartInfo.Arguments + " "+ ex.ToString());
                 retCode = false;
+            }
+            finally
+            {
+                anyExe.Dispose();
             }
             return retCode;
         }

@@ -156,6 +156,10 @@ namespace UOFF
             if (flag)
             {
                 flag = Helper.SetSecurityForUserAccountWithFullControl(Settings.UserHomeRootDirectoryFullPath, objUser.UserAccountFullName);
+                if (!flag)
+                {
+                    Logging.fatalError = Logging.fatalError + "Die Berechtigung fuer " + objUser.UserAccountFullName + " konnte nicht auf das Verzeichnis " + Settings.UserHomeRootDirectoryFullPath + " gesetzt werden!";
+                }
             }
 
             if (flag)
@@ -166,6 +170,10 @@ namespace UOFF
             if (flag)
             {
                 flag = Helper.SetSecurityForUserAccountWithFullControl(Logging.loggingPath, objUser.UserAccountFullName);
+                if (!flag)
+                {
+                    Logging.fatalError = Logging.fatalError + "Die Berechtigung fuer " + objUser.UserAccountFullName + " konnte nicht auf das Verzeichnis " + Logging.loggingPath + " gesetzt werden!";
+                }
             }
             if (!flag)
             {
@@ -192,7 +200,7 @@ namespace UOFF
             }
             if (!flag)
             {
-                Helper.DeleteShareWithNetShare(objUser.UserName, objUser.UserHomeDirectoryFullPath, objUser.UserHomeDirectoryShare);
+                Helper.DeleteShareWithNetShare(objUser.UserName, objUser.UserHomeDirectoryShare, objUser.UserHomeDirectoryFullPath);
                 objUser.DeleteUserHomeDirectory();
                 objUser.DeleteUserAccount();
             }

@@ -259,10 +259,9 @@ namespace UOFF
                                 case "uOFFUseLocalProfile":
                                     if (reader.Read())
                                     {
-                                        // Convert.ToBoolean accepts only "true" or "false",
-                                        // ignoring case. Any other text raises a FormatException,
-                                        // and nothing in this method catches it.
-                                        UOFFUseDefaultProfile = Convert.ToBoolean(reader.Value.Trim().ToLower());
+                                        // Only "true", after trimming and ignoring case, turns the
+                                        // local profile on; any other text gives false.
+                                        UOFFUseDefaultProfile = reader.Value.Trim().ToLower() == "true";
                                         Logging.AddListItemToLoggingList("INFORMATION", "ReadSettingsXML", "UOFFUseLocalProfile: " + UOFFUseDefaultProfile.ToString());
                                     }
                                     break;

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 // Tests in this process share the working folder and the environment, so they run one at a time.
@@ -76,6 +77,12 @@ namespace UOFF.Tests
         public string Log(string logFolder)
         {
             return File.ReadAllText(Path.Combine(Folder, logFolder + @"\Logfile.txt"));
+        }
+
+        /// <summary>The log of the delete job, which it writes to a folder of its own.</summary>
+        public string DeleteLog()
+        {
+            return Log(Directory.GetDirectories(Folder).Select(Path.GetFileName).Single(name => name.StartsWith(@"C:\tmp\LOGS_delete")));
         }
 
         public string[] Account(string name)

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using System.Xml.Linq;
 using Xunit;
 
@@ -47,8 +46,21 @@ namespace UOFF.Tests
             {
                 Assert.False(Directory.Exists(client[folder]), folder);
             }
-            string deleteLogFolder = Directory.GetDirectories(client.Folder).Select(Path.GetFileName).Single(name => name.StartsWith(@"C:\tmp\LOGS_delete"));
-            Assert.Contains("Schritt 7: Es wird der UserAcount geloescht", client.Log(deleteLogFolder));
+            Assert.Contains("Schritt 7: Es wird der UserAcount geloescht", client.DeleteLog());
+        }
+
+        // File permissions can't be set here, so the create job's grant on the home root fails.
+        [Fact]
+        public void CreateRollsBackAndReportsAFailedGrant()
+        {
+            Client client = new Client();
+            client.LaySettings("<uOFFUserName>Gast</uOFFUserName>");
+            client.Run();
+
+            Assert.False(File.Exists(Path.Combine(client.Accounts, "Gast.user")));
+            string log = client.DeleteLog();
+            Assert.Contains("schwerwiegende Fehler gehabt: Die Berechtigung fuer ", log);
+            Assert.DoesNotContain("erfolgreich installiert", log);
         }
 
         [Theory]

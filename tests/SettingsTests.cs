@@ -21,12 +21,14 @@ namespace UOFF.Tests
         }
 
         [Fact]
-        public void LocalAdminIsTrueOnlyForTrue()
+        public void LocalAdminAndLocalProfileAreTrueOnlyForTrue()
         {
-            Read("<uOFFUserIsLocalAdmin> TRUE </uOFFUserIsLocalAdmin>");
+            Read("<uOFFUserIsLocalAdmin> TRUE </uOFFUserIsLocalAdmin><uOFFUseLocalProfile> TRUE </uOFFUseLocalProfile>");
             Assert.True(Settings.UOFFUserIsLocalAdmin);
-            Read("<uOFFUserIsLocalAdmin>ja</uOFFUserIsLocalAdmin>");
+            Assert.True(Settings.UOFFUseDefaultProfile);
+            Read("<uOFFUserIsLocalAdmin>ja</uOFFUserIsLocalAdmin><uOFFUseLocalProfile></uOFFUseLocalProfile>");
             Assert.False(Settings.UOFFUserIsLocalAdmin);
+            Assert.False(Settings.UOFFUseDefaultProfile);
         }
 
         [Fact]
