@@ -124,7 +124,7 @@ namespace UOFF
                 i++;
                 try
                 {
-                    DirectoryInfo di = Directory.CreateDirectory(_directoryToCreateFullPath);
+                    Directory.CreateDirectory(_directoryToCreateFullPath);
                     Logging.AddListItemToLoggingList("INFORMATION", "CreateDirectory", "Das Verzeichnis " + _directoryToCreateFullPath +
                                                     " wurde am " + Directory.GetCreationTime(_directoryToCreateFullPath)
                                                     + " angelegt.");
