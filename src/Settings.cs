@@ -320,16 +320,16 @@ namespace UOFF
                                         // Only "true" or "false", after trimming and ignoring
                                         // case, are taken as given. Any other text gives false, so
                                         // an unreadable entry never grants local admin rights.
-                                        string uofFUserIsLocalAdminTmp = string.Empty;
-                                        uofFUserIsLocalAdminTmp = reader.Value.Trim();
-                                        uofFUserIsLocalAdminTmp = uofFUserIsLocalAdminTmp.ToLower();
+                                        string uOFFUserIsLocalAdminTmp = string.Empty;
+                                        uOFFUserIsLocalAdminTmp = reader.Value.Trim();
+                                        uOFFUserIsLocalAdminTmp = uOFFUserIsLocalAdminTmp.ToLower();
 
-                                        if (uofFUserIsLocalAdminTmp == "true")
+                                        if (uOFFUserIsLocalAdminTmp == "true")
                                         {
                                             UOFFUserIsLocalAdmin = true;
                                             Logging.AddListItemToLoggingList("INFORMATION", "ReadSettingsXML", "UOFFUserIsLocalAdmin: " + UOFFUserIsLocalAdmin.ToString());
                                         }
-                                        else if (uofFUserIsLocalAdminTmp == "false")
+                                        else if (uOFFUserIsLocalAdminTmp == "false")
                                         {
                                             UOFFUserIsLocalAdmin = false;
                                             Logging.AddListItemToLoggingList("INFORMATION", "ReadSettingsXML", "UOFFUserIsLocalAdmin: " + UOFFUserIsLocalAdmin.ToString());
